@@ -71,7 +71,7 @@ public class MouseSDL : MousePlugin
             {
                 case SDL.SDL_EventType.SDL_MOUSEBUTTONDOWN:
                     // Buttons other than left, middle and right are ignored.
-                    switch (e.button.button)
+                    switch ((uint)e.button.button)
                     {
                         case SDL.SDL_BUTTON_LEFT:
                             down.Add(MouseButton.Left);
@@ -88,7 +88,7 @@ public class MouseSDL : MousePlugin
                     }
                     break;
                 case SDL.SDL_EventType.SDL_MOUSEBUTTONUP:
-                    switch (e.button.button)
+                    switch ((uint)e.button.button)
                     {
                         case SDL.SDL_BUTTON_LEFT:
                             down.Remove(MouseButton.Left);

@@ -1,0 +1,8 @@
+namespace Gaia.Engine;
+
+public enum MouseButton
+{
+    Left,
+    Middle,
+    Right,
+}
