@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Xunit;
 
@@ -10,11 +11,7 @@ public class TerminalWinTests
 {
     private static string Tmux(params string[] args)
     {
-        var start = new ProcessStartInfo("tmux") { RedirectStandardOutput = true };
-        foreach (var arg in new[] { "-L", "terminalwin-test" })
-            start.ArgumentList.Add(arg);
-        foreach (var arg in args)
-            start.ArgumentList.Add(arg);
+        var start = new ProcessStartInfo("tmux", new[] { "-L", "terminalwin-test" }.Concat(args)) { RedirectStandardOutput = true };
         using var process = Process.Start(start);
         var output = process.StandardOutput.ReadToEnd();
         process.WaitForExit();
@@ -32,11 +29,14 @@ public class TerminalWinTests
         return text;
     }
 
+    /// <summary>
+    /// Starts the built program in a detached 80x24 tmux session; the shell then prints its exit code.
+    /// </summary>
     [Fact]
     public void ShowsTheWindowAndQuitsOnCtrlQ()
     {
         var program = Path.Combine(AppContext.BaseDirectory, "TerminalWin.dll");
-        Tmux("new-session", "-d", "-s", "game", "-x", "80", "-y", "24", "dotnet " + program);
+        Tmux("new-session", "-d", "-s", "game", "-x", "80", "-y", "24", "dotnet " + program + "; echo exit=$?");
         try
         {
             Tmux("set-option", "-t", "game", "remain-on-exit", "on");
@@ -44,8 +44,8 @@ public class TerminalWinTests
             Assert.StartsWith("┌ TerminalWin ─", screen);
 
             Tmux("send-keys", "-t", "game", "C-q");
-            var status = WaitFor(() => Tmux("display-message", "-p", "-t", "game", "#{pane_dead} #{pane_dead_status}"), s => s.StartsWith("1"));
-            Assert.Equal("1 0", status.Trim());
+            screen = WaitFor(() => Tmux("capture-pane", "-p", "-S", "-", "-t", "game"), s => s.Contains("exit="));
+            Assert.Contains("exit=0\n", screen);
         }
         finally
         {
