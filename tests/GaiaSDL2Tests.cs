@@ -140,13 +140,14 @@ public class GaiaSDL2Tests
                 Key(SDL.SDL_EventType.SDL_KEYDOWN, SDL.SDL_Keycode.SDLK_t);
                 Key(SDL.SDL_EventType.SDL_KEYUP, SDL.SDL_Keycode.SDLK_t);
                 Key(SDL.SDL_EventType.SDL_KEYDOWN, SDL.SDL_Keycode.SDLK_VOLUMEUP);
+                Key(SDL.SDL_EventType.SDL_KEYDOWN, SDL.SDL_Keycode.SDLK_BACKQUOTE);
             },
             () =>
             {
                 Assert.Equal(new[] { KeyCode.R }, keyboard.KeysRepeated);
-                Assert.Equal(new[] { (KeyCode)(-1), KeyCode.T }, keyboard.KeysPressed.Order());
+                Assert.Equal(new[] { (KeyCode)(-1), KeyCode.T, KeyCode.Backtick }, keyboard.KeysPressed.Order());
                 Assert.Equal(new[] { KeyCode.T }, keyboard.KeysReleased);
-                Assert.Equal(new[] { (KeyCode)(-1), KeyCode.R }, keyboard.KeysDown.Order());
+                Assert.Equal(new[] { (KeyCode)(-1), KeyCode.R, KeyCode.Backtick }, keyboard.KeysDown.Order());
             });
     }
 

@@ -112,7 +112,7 @@ public class KeyboardSDL : KeyboardPlugin
             SDL.SDL_Keycode.SDLK_LEFTBRACKET => KeyCode.LeftBracket,
             SDL.SDL_Keycode.SDLK_BACKSLASH => KeyCode.Backslash,
             SDL.SDL_Keycode.SDLK_RIGHTBRACKET => KeyCode.RightBracket,
-            SDL.SDL_Keycode.SDLK_CARET => KeyCode.Backtick,
+            SDL.SDL_Keycode.SDLK_BACKQUOTE => KeyCode.Backtick,
             SDL.SDL_Keycode.SDLK_ESCAPE => KeyCode.Escape,
             SDL.SDL_Keycode.SDLK_RETURN => KeyCode.Return,
             SDL.SDL_Keycode.SDLK_TAB => KeyCode.Tab,
