@@ -26,7 +26,7 @@ public class MouseSDL : MousePlugin
     private float scrollX;
     private float scrollY;
 
-  private HashSet<MouseButton> down = new HashSet<MouseButton>();
+    private HashSet<MouseButton> down = new HashSet<MouseButton>();
     private HashSet<MouseButton> pressed = new HashSet<MouseButton>();
     private HashSet<MouseButton> released = new HashSet<MouseButton>();
 

@@ -147,7 +147,7 @@ public class PlatformSDL : PlatformPlugin
     /// </summary>
     public override string GetSavePath(string orgID, string appID)
     {
-        return SDL.SDL_GetPrefPath(Engine.App.OrgID, Engine.App.AppID);
+        return SDL.SDL_GetPrefPath(App.OrgID, App.AppID);
     }
 
     public override void GetWindowPosition(out int x, out int y)
@@ -199,7 +199,7 @@ public class PlatformSDL : PlatformPlugin
         else
         {
             // Zero flags return to windowed mode, and the window is then recentred.
-            SDL.SDL_SetWindowFullscreen(Window, (uint)0x0);
+            SDL.SDL_SetWindowFullscreen(Window, 0);
             CenterWindow();
         }
     }
